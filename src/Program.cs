@@ -42,7 +42,7 @@ namespace FENRETOR.CfgGen.Sensor
         /// The offset byte follows the serial number: 26 + 32 = 58, so the checksum lands at 59 and
         /// CFG_SIZE is 60 bytes.
         /// </summary>
-        private const int _CFG_OFFSET_ADR = 26 + CFG_SN_SIZE;
+        private const int _CFG_OFFSET_ADR = CFG_SN_ADR + CFG_SN_SIZE;
         private const int _CFG_OFFSET_SIZE = 1;
 
         private const int CFG_CHECKSUM_ADR = _CFG_OFFSET_ADR + _CFG_OFFSET_SIZE;   //59, 1 byte
