@@ -137,7 +137,7 @@ namespace FENRETOR.CfgGen.Sensor
             {
                 try
                 {
-                    contain = reader.ReadBytes((int)CFG_SIZE);
+                    contain = reader.ReadBytes(CFG_SIZE);
                 }
                 catch (Exception)
                 {
