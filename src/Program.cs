@@ -125,7 +125,7 @@ namespace FENRETOR.CfgGen.Sensor
             // Check file extension
             var extension = Path.GetExtension(fileName);
             // The extension check is case-insensitive, so ".BIN" is accepted too.
-            if (Path.GetExtension(fileName).ToLower() != ".bin")
+            if (extension.ToLower() != ".bin")
             {
                 System.Console.WriteLine($"[ERROR] File extension '{extension}' not accept");
                 return (int)ExitCode.FILE_NOT_FOUND;
